@@ -1,0 +1,9 @@
+using System;
+
+namespace Project.Client.Exceptions
+{
+	public class ProjectUnitializedException : Exception
+    {
+       public ProjectUnitializedException() {}
+    }
+}

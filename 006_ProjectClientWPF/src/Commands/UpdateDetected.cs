@@ -1,0 +1,8 @@
+using System.Windows.Input;
+
+namespace Project.Client.WPF.Commands {
+	public static class UpdateDetected {
+		public static readonly RoutedUICommand Download = new RoutedUICommand("Download", "Download",
+																			 typeof (UpdateDetected));
+	}
+}
