@@ -2,9 +2,9 @@ using System.ComponentModel;
 using System.Threading;
 using System.Windows;
 using System.Windows.Input;
-using Project.Client.Connection.BugReportConnection;
+using static Project.Client.Connection.BugReportConnection;
 using Project.Client.WPF.Commands;
-using CyroRix.Net.Connection_PHP;
+using static CyroRix.Net.Connection_PHP;
 using CyroRix.WPF.CustomControls;
 
 namespace Project.Client.WPF {

@@ -1,5 +1,5 @@
 using System.Windows;
-using CyroRix.Net.Connection_PHP;
+using static CyroRix.Net.Connection_PHP;
 using CyroRix.WPF.CustomControls;
 
 namespace Project.Client.WPF {

@@ -1,7 +1,7 @@
 using System.Windows;
 using Project.Client.Connection;
-using Project.Client.Connection.UpdateConnection;
-using CyroRix.Net.Connection_PHP;
+using static Project.Client.Connection.UpdateConnection;
+using static CyroRix.Net.Connection_PHP;
 
 namespace Project.Client.WPF {
 	public class VersionCheckWPF {
