@@ -10,14 +10,14 @@ public class Codec_DDSDLL : MonoBehaviour {
 
 
 	/// <summary>
-	/// Texture stays null unless the loader invokes the buffer callback before returning; the error
-	/// callback is not passed to the file read, so file failures are not reported through it.
+	/// Texture stays null unless the loader invokes the buffer callback before returning; a missing file
+	/// is reported through the error callback.
 	/// </summary>
 	public static Texture2D LoadDDS_Texture2D(string filename, TextureType type = TextureType.Diffuse, Action<string> errorCallback = null){
 		Texture2D tex = null;
 		Codec_DDS.DDS_Decompress.LoadDDSByFilename_INTERNAL(filename, (buffer) =>{
 			tex = LoadDDS_Texture2D(buffer, type, errorCallback);
-		}, null);
+		}, errorCallback);
 		return tex;
 	}
 
@@ -66,7 +66,7 @@ public class Codec_DDSDLL : MonoBehaviour {
 		Texture2D tex = null;
 		Codec_DDS.DDS_Decompress.LoadDDSByFilename_INTERNAL(filename, (buffer) => {
 			tex = LoadDDS_Texture2D_Invert (buffer, type, errorCallback);
-		}, null);
+		}, errorCallback);
 		return tex;
 	}
 
