@@ -63,9 +63,26 @@ namespace Stubs.Renderer
                 case IPCMessageType.Bytes_DDS_SPEC:
                     int nameLength = BitConverter.ToInt32(data, 0);
                     line += ", name " + Encoding.GetEncoding(932).GetString(data, 4, nameLength);
+                    line += ", texture " + TextureSize(type, data, 4 + nameLength);
                     break;
             }
             WriteLine(line);
+        }
+
+        /// <summary>
+        /// Decodes the DDS bytes from the given offset through Codec_DDSDLL as Diffuse, NormalMap or
+        /// SpecularMap by the message type, and gives the texture's size (or the decoding error).
+        /// </summary>
+        private static string TextureSize(IPCMessageType type, byte[] data, int offset)
+        {
+            byte[] dds = new byte[data.Length - offset];
+            Array.Copy(data, offset, dds, 0, dds.Length);
+            var textureType = type == IPCMessageType.Bytes_DDS_NRM ? Codec_DDSDLL.TextureType.NormalMap
+                : type == IPCMessageType.Bytes_DDS_SPEC ? Codec_DDSDLL.TextureType.SpecularMap
+                : Codec_DDSDLL.TextureType.Diffuse;
+            string error = null;
+            var tex = Codec_DDSDLL.LoadDDS_Texture2D(dds, textureType, e => error = e);
+            return error != null ? "error: " + error : tex.width + "x" + tex.height;
         }
 
         private static void WriteLine(string line)
