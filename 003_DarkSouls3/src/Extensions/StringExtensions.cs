@@ -1,0 +1,10 @@
+namespace DarkSouls3.Extensions {
+    public static class StringExtensions {
+        /// <summary>
+        /// Returns the string itself, or an empty string for null.
+        /// </summary>
+        public static string NullToEmpty(this string str) {
+            return str ?? string.Empty;
+        }
+    }
+}
