@@ -8,7 +8,8 @@ namespace DarkSouls3.FileTypes {
     /// The header half of a split archive; its entries' data lies in a BDT. Nested pairs (a
     /// .tpfbhd beside its .tpfbdt) have a BHF4 header; the game's root pairs (DataN.bhd beside
     /// DataN.bdt) have a BHD5 header, whose entries carry only the hash of their path and are named
-    /// by it in 8 hex digits until a caller renames them.
+    /// by it in 8 hex digits until a caller renames them. The BHD5 header is read as it lies on
+    /// disk, unencrypted.
     /// </summary>
     public class BHD : ArchiveBase {
         public const string Extension = ".bhd";

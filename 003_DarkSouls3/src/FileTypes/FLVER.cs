@@ -70,6 +70,9 @@ namespace DarkSouls3.FileTypes
         }
     }
 
+    /// <summary>
+    /// A material: its name, its material definition file (MTD) and its texture parameters.
+    /// </summary>
     public class FLVER_Material
     {
         public string Name;
