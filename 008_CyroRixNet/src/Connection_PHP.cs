@@ -204,6 +204,7 @@ namespace CyroRix.Net
                     break;
                 case ResponseType.Failure:
                     success = false;
+                    output = response.Response;
                     Output(string.Format("Connection Error: {0}", response.Response));
                     break;
             }

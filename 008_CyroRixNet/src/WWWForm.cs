@@ -98,9 +98,6 @@ namespace CyroRix.Net
                 // and write buffering is off.
                 length += boundary.Length + field.Length;
             }
-            // This boundary is written after the fields even when there are none, so the body
-            // always opens with a boundary before any file part.
-            length += boundary.Length;
             foreach (var header in fileHeaders)
             {
                 length += boundary.Length + header.Length;
@@ -166,8 +163,11 @@ namespace CyroRix.Net
                 int offset = 0;
                 using (Stream requestStream = args.Request.EndGetRequestStream(asynchronousResult))
                 {
-                    requestStream.ReadTimeout = 10 * 60 * 1000;
-                    requestStream.WriteTimeout = 10 * 60 * 1000;
+                    if (requestStream.CanTimeout)
+                    {
+                        requestStream.ReadTimeout = 10 * 60 * 1000;
+                        requestStream.WriteTimeout = 10 * 60 * 1000;
+                    }
 
                     foreach (byte[] field in args.CalculatedFields)
                     {
@@ -177,9 +177,6 @@ namespace CyroRix.Net
                         requestStream.Write(field, 0, field.Length);
                         offset += field.Length;
                     }
-
-                    requestStream.Write(args.BoundaryBytes, 0, args.BoundaryBytes.Length);
-                    offset += args.BoundaryBytes.Length;
 
                     // Files follow all fields in the order added, matching the header indices
                     // computed in SendPost.
