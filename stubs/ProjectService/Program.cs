@@ -38,6 +38,9 @@ namespace ProjectService
         public Dictionary<string, ProjectSettings> Projects { get; set; }
     }
 
+    /// <summary>
+    /// Answers update.php, donate.php and bugreport.php, and serves the projects' download files.
+    /// </summary>
     public static class Program
     {
         private static string _settingsPath;
