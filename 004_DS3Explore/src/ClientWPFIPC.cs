@@ -24,7 +24,7 @@ namespace DS3Explore
         {
             Byte[] buf = new byte[8];
             Array.Copy(BitConverter.GetBytes(unityHWND.ToInt64()), buf, 8);
-            Interop.SendMsg(new IPCMessage(IPCMessageType.InitData, buf));
+            Interop.SendMsg(new IPCMessage(IPCMessageType.Init, buf));
         }
 
         internal static void SendOptionsData(DarkSoulsConfigFormat config)
@@ -41,13 +41,13 @@ namespace DS3Explore
             Array.Copy(BitConverter.GetBytes(config.GroundPlateOrigin), 0, buf, i++, 1);
             Array.Copy(BitConverter.GetBytes(config.Skybox), 0, buf, i++, 1);
             Array.Copy(BitConverter.GetBytes(config.TextureFit), 0, buf, i++, 1);
-            Interop.SendMsg(new IPCMessage(IPCMessageType.OptionsData, buf));
+            Interop.SendMsg(new IPCMessage(IPCMessageType.Options, buf));
         }
 
         internal static void SendCommand(IPCCommandType cmd, Object args = null)
         {
             // args is never sent; only the 4-byte command code goes over.
-            Interop.SendMsg(new IPCMessage(IPCMessageType.CommandData, BitConverter.GetBytes((Int32)cmd)));
+            Interop.SendMsg(new IPCMessage(IPCMessageType.Command, BitConverter.GetBytes((Int32)cmd)));
         }
 
         internal static void SendStart(Int32 expectedPacketCount)
@@ -56,12 +56,12 @@ namespace DS3Explore
             // earlier one.
             Interop.AbortAllMsgs();
             Byte[] buf = BitConverter.GetBytes(expectedPacketCount);
-            Interop.SendMsg(new IPCMessage(IPCMessageType.Start, buf));
+            Interop.SendMsg(new IPCMessage(IPCMessageType.Entry_Start, buf));
         }
 
         internal static void SendDone()
         {
-            Interop.SendMsg(new IPCMessage(IPCMessageType.Done, new Byte[0]));
+            Interop.SendMsg(new IPCMessage(IPCMessageType.Entry_Done, new Byte[0]));
         }
 
         internal static void SendDdsBytes(IPCMessageType type, Byte[] ddsBytes, String name = "")
@@ -84,7 +84,7 @@ namespace DS3Explore
             Byte[] buf = new Byte[flverBytes.Length + 4];
             Array.Copy(indexBytes, 0, buf, 0, 4);
             Array.Copy(flverBytes, 0, buf, 4, flverBytes.Length);
-            Interop.SendMsg(new IPCMessage(IPCMessageType.FlverData, buf));
+            Interop.SendMsg(new IPCMessage(IPCMessageType.Bytes_FLVER, buf));
         }
     }
 }

@@ -1,7 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using System.Windows;
-using System.Windows.Controls;
 
 namespace DS3Explore.Controls
 {

@@ -12,6 +12,7 @@ namespace DS3Explore.Models
         CHRBND,
         OBJBND,
         MAPBND,
-        PARTSBND
+        PARTSBND,
+        Key_BND4
     }
 }
