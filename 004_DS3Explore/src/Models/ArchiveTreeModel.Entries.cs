@@ -18,7 +18,10 @@ namespace DS3Explore.Models
             List<ArchiveModel> models = new List<ArchiveModel>();
             foreach (ArchiveEntryBase entry in archive.Entries)
             {
-                ArchiveModel model = new ArchiveModel(archive.RootArchive, entry.Name, entry.ID, -1, -1, GetDataType(entry.Name, parentPath.Depth == 0));
+                long offset = -1, size = -1;
+                if (entry is BinderEntry binderEntry) { offset = binderEntry.Offset; size = binderEntry.Size; }
+                if (entry is TPFEntry tpfEntry) { offset = tpfEntry.Offset; size = tpfEntry.Size; }
+                ArchiveModel model = new ArchiveModel(archive.RootArchive, entry.Name, entry.ID, offset, size, GetDataType(entry.Name, parentPath.Depth == 0));
                 model.DataAccessPath.CopyPathFrom(parentPath);
                 model.DataAccessPath.Add(entry.Name);
                 string extension = GetExtension(entry.Name);
