@@ -13,10 +13,17 @@ using Xunit;
 namespace DS3Explore.Tests
 {
     /// <summary>
-    /// WPF2Unity's messages through Interop (static, so in the one Interop collection) to a
-    /// renderer side in the same process.
+    /// Interop is static and other tests use it too: this collection runs alone, after the others.
     /// </summary>
-    [Collection("Interop")]
+    [CollectionDefinition("WPF2Unity", DisableParallelization = true)]
+    public class WPF2UnityCollection
+    {
+    }
+
+    /// <summary>
+    /// WPF2Unity's messages through Interop to a renderer side in the same process.
+    /// </summary>
+    [Collection("WPF2Unity")]
     public class ExplorerIpcTests
     {
         class Renderer : IPCDualChannel
