@@ -1,0 +1,4 @@
+using System.Windows;
+
+// RowExpander's default style is looked up in this assembly's Themes/Generic.xaml.
+[assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
