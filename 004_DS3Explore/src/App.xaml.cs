@@ -2,6 +2,7 @@ using DarkSouls3;
 using Project.Client;
 using CyroRix.Logging;
 using System;
+using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Security;
 using System.Security.Cryptography;
@@ -47,6 +48,12 @@ namespace DS3Explore
 
         private void App_Startup(Object sender, StartupEventArgs args)
         {
+            // The bug report (manual or after a crash) attaches the program's log and the renderer's.
+            Log.Init("DS3Explore.log");
+            ProjectClient.Init("DS3Explore", typeof(App).Assembly.GetName().Version.ToString(),
+                m => Dispatcher.BeginInvoke(new Action(() => (MainWindow as DS3Explore.MainWindow)?.Output(m))),
+                () => new[] { Log.LogPath, DS3Explore.MainWindow.RendererLogPath }.Where(System.IO.File.Exists).ToArray());
+
             // Fires for every thrown exception, including ones that are later caught, so this logs
             // handled exceptions too.
             AppDomain.CurrentDomain.FirstChanceException += (s, e) =>
