@@ -207,7 +207,7 @@ namespace DS3Explore
             get
             {
                 ArchiveModel model = (ArchiveTree.SelectedItem as TreeNode)?.Tag as ArchiveModel;
-                return model != null && !model.IsPlaceholderEntry && model.DataAccessPath != null && model.DataAccessPath.Depth > 0 ? model : null;
+                return model != null && !model.IsPlaceholderEntry && model.DataAccessPath.Depth > 0 ? model : null;
             }
         }
 
