@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows;
@@ -259,13 +260,16 @@ namespace DS3Explore
         /// </summary>
         private void ArchiveTree_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            // The entries of a TPF are its textures, named without an extension.
             ArchiveModel model = SelectedEntry;
-            if (model == null || (model.DataType != VMDataType.DDS && model.DataType != VMDataType.FLVER)) return;
+            bool isTexture = model != null && (model.DataType == VMDataType.DDS
+                || ((ArchiveTree.SelectedItem as TreeNode).Parent.Tag as ArchiveModel)?.DataType == VMDataType.TPF);
+            if (model == null || (!isTexture && model.DataType != VMDataType.FLVER)) return;
             if (!model.DataAccessPath.GetEntry(out ArchiveEntryBase entry)) return;
 
             SetWarning(null);
             byte[] bytes = entry.GetSerializedBytes();
-            if (model.DataType == VMDataType.DDS)
+            if (isTexture)
             {
                 WPF2Unity.SendStart(1);
                 WPF2Unity.SendDdsBytes(IPCMessageType.Bytes_DDS, bytes, model.Name);
@@ -282,7 +286,7 @@ namespace DS3Explore
                 Tuple.Create(MaterialParameterScanner.TextureParamType.Bump, IPCMessageType.Bytes_DDS_NRM),
                 Tuple.Create(MaterialParameterScanner.TextureParamType.Specular, IPCMessageType.Bytes_DDS_SPEC),
             };
-            foreach (FLVER_MaterialParameter parameter in FLVER.ReadMaterialParameters(bytes))
+            foreach (FLVER_MaterialParameter parameter in FLVER.FromBuffer(bytes).Materials.SelectMany(m => m.Parameters))
             {
                 var scanner = new MaterialParameterScanner(parameter);
                 foreach (var kind in kinds)
