@@ -13,17 +13,18 @@ using Xunit;
 namespace DS3Explore.Tests
 {
     /// <summary>
-    /// Interop is static and other tests use it too: this collection runs alone, after the others.
+    /// Interop is static, and its channels' send threads keep a core busy: the tests that use it run
+    /// alone, after the others.
     /// </summary>
-    [CollectionDefinition("WPF2Unity", DisableParallelization = true)]
-    public class WPF2UnityCollection
+    [CollectionDefinition("Interop", DisableParallelization = true)]
+    public class InteropCollection
     {
     }
 
     /// <summary>
     /// WPF2Unity's messages through Interop to a renderer side in the same process.
     /// </summary>
-    [Collection("WPF2Unity")]
+    [Collection("Interop")]
     public class ExplorerIpcTests
     {
         class Renderer : IPCDualChannel

@@ -14,6 +14,7 @@ namespace DS3Explore.Tests
     /// Interop (the program's side) against a second side in the same process, each test on its own
     /// channel name. Interop is static: every test starts from no instance and Deinits at the end.
     /// </summary>
+    [Collection("Interop")]
     public class IpcTests : IDisposable
     {
         private class Side : IPCBufferedDualChannel
