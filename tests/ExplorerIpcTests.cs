@@ -19,6 +19,12 @@ namespace DS3Explore.Tests
     [CollectionDefinition("Interop", DisableParallelization = true)]
     public class InteropCollection
     {
+        /// <summary>
+        /// Each channel holds two pool threads for its life: with enough threads from the start,
+        /// channels don't wait on the pool's slow growth.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void AddPoolThreads() => ThreadPool.SetMinThreads(32, 32);
     }
 
     /// <summary>
