@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using DarkSouls3.FileTypes;
 using DarkSouls3.IO;
+using DS3Explore.Extensions;
 
 namespace Examples.Formats
 {
@@ -39,7 +40,7 @@ namespace Examples.Formats
             // first step is given that step as its name.
             if (root is BHD && steps.Length > 0)
             {
-                foreach (var entry in root.Entries.Where(e => e.Name == Hash(steps[0]).ToString("X8")))
+                foreach (var entry in root.Entries.Where(e => e.Name == steps[0].GetHash().ToString("X8")))
                 {
                     entry.Name = steps[0];
                 }
@@ -87,14 +88,6 @@ namespace Examples.Formats
             }
             var stream = new MemoryStream(bytes);
             return bytes[0] == 'T' ? TPF.FromStream(stream, file) : (ArchiveBase)BND.FromStream(stream, file);
-        }
-
-        /// <summary>
-        /// The root archives' path hash: each lower-case character in turn, hash * 37 + char.
-        /// </summary>
-        private static uint Hash(string path)
-        {
-            return path.ToLowerInvariant().Aggregate(0u, (hash, c) => 37u * hash + c);
         }
     }
 }
