@@ -128,6 +128,7 @@ namespace DS3Explore.Tests
 
         [Theory]
         [InlineData(@"N:\FDP\data\tex_a.dds", "FDP/data/tex_a.dds")]
+        [InlineData("/chr/c1000.chrbnd.dcx", "chr/c1000.chrbnd")]
         [InlineData("@1", "Index1")]
         [InlineData("#100", "100")]
         [InlineData(@"N:\..\..\escape.dds", null)]

@@ -213,7 +213,8 @@ namespace DarkSouls3.IO {
 
         /// <summary>
         /// Builds a file path under dirPath named after the last step. For example, ID 42 gives
-        /// "42" and index 3 gives "Index3". Missing folders are created. Throws if there are no
+        /// "42", index 3 gives "Index3" and "/chr/c1000.chrbnd.dcx" gives "chr/c1000.chrbnd", as
+        /// the entry is written decompressed. Missing folders are created. Throws if there are no
         /// steps.
         /// </summary>
         public string GetFileSystemFriendlyPath(string dirPath) {
@@ -223,6 +224,10 @@ namespace DarkSouls3.IO {
             switch (pathNode.Type) {
                 case PathTokenType.Name:
                     filename = DSPath.GetFileSystemFriendlyPartialPath(pathNode.Name, true);
+                    // remove .dcx from name as the entry is saved decompressed
+                    if (Path.GetExtension(filename).ToLower() == DCX.Extension) {
+                        filename = Path.ChangeExtension(filename, null);
+                    }
                     break;
                 case PathTokenType.ID:
                     filename = pathNode.ID.ToString();
