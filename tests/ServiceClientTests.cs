@@ -3,41 +3,50 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
 using CyroRix.Net;
 using ICSharpCode.SharpZipLib.Zip;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Http.Extensions;
 using Microsoft.Extensions.Logging;
 using Project.Client;
 using Project.Client.Connection;
 using Project.Client.Exceptions;
+using ProjectService;
 using Xunit;
 
 namespace DS3Explore.Tests
 {
     /// <summary>
-    /// Loopback peer for the service's URLs, reached through WebRequest.DefaultWebProxy: keeps the
-    /// last posted form and its first file, and answers Reply as text or FileReply as a download.
+    /// Loopback peer for the service's URLs, reached through WebRequest.DefaultWebProxy (the stand-in's
+    /// ServiceProxy, trusting only the peer's certificate): keeps the last request's URL, posted form and
+    /// its first file, and answers Reply as text or FileReply as a download.
     /// </summary>
     public sealed class ServicePeer : IDisposable
     {
         private readonly WebApplication _app;
-        public string Reply, FileName, Path;
+        private readonly ServiceProxy _proxy;
+        public string Reply, FileName, Url;
         public byte[] FileReply, Upload;
         public IFormCollection Form;
         public readonly AutoResetEvent Received = new AutoResetEvent(false);
 
         public ServicePeer()
         {
+            X509Certificate2 certificate = ServiceProxy.CreateCertificate();
             WebApplicationBuilder builder = WebApplication.CreateBuilder();
             builder.Logging.ClearProviders();
+            builder.WebHost.ConfigureKestrel(k => k.ConfigureHttpsDefaults(h => h.ServerCertificate = certificate));
             _app = builder.Build();
             _app.Urls.Add("http://127.0.0.1:0");
+            _app.Urls.Add("https://127.0.0.1:0");
             _app.Run(async c =>
             {
-                Path = c.Request.Path;
+                Url = c.Request.GetEncodedUrl();
                 Form = await c.Request.ReadFormAsync();
                 var upload = new MemoryStream();
                 if (Form.Files.Count > 0) await Form.Files[0].CopyToAsync(upload);
@@ -49,10 +58,17 @@ namespace DS3Explore.Tests
                 await c.Response.Body.WriteAsync(FileReply);
             });
             _app.StartAsync().Wait();
-            WebRequest.DefaultWebProxy = new WebProxy(_app.Urls.First());
+            int[] ports = _app.Urls.Select(u => new Uri(u).Port).ToArray();
+            _proxy = new ServiceProxy(0, ports[0], ports[1]);
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + _proxy.Port);
+            ServicePointManager.ServerCertificateValidationCallback = (s, c, chain, errors) => c.GetCertHashString() == certificate.GetCertHashString();
         }
 
-        public void Dispose() => _app.StopAsync().Wait();
+        public void Dispose()
+        {
+            _proxy.Dispose();
+            _app.StopAsync().Wait();
+        }
     }
 
     [CollectionDefinition("ProjectClient")]
@@ -116,7 +132,7 @@ namespace DS3Explore.Tests
             _peer.Reply = reply;
             UpdateResponseArgs a = Call<UpdateResponseArgs>(d => VersionCheck.CheckForUpdates(r => d(r), null));
 
-            Assert.Equal("/projects/update.php pn=DS3Explore vn=1.0", $"{_peer.Path} pn={_peer.Form["pn"]} vn={_peer.Form["vn"]}");
+            Assert.Equal("https://service.example/projects/update.php pn=DS3Explore vn=1.0", $"{_peer.Url} pn={_peer.Form["pn"]} vn={_peer.Form["vn"]}");
             Assert.Equal((success, outdated, error), (a.Success, a.Outdated, a.Error));
             if (success && outdated)
                 Assert.Equal(("1.1", "http://service.example/f.zip", "Fixes"), (a.ServerVersion, a.UpdateUrl, a.Changelog));
@@ -130,7 +146,7 @@ namespace DS3Explore.Tests
             bool sent = Call<bool>(d => BugReport.SendManualBugReport("open|ing", "a `tree`", longText, s => d(s), null));
 
             Assert.True(sent);
-            Assert.Equal("/projects/bugreport.php", _peer.Path);
+            Assert.Equal("https://service.example/projects/bugreport.php", _peer.Url);
             Assert.Equal("opening|a tree|abc" + new string('x', 997),
                 string.Join("|", _peer.Form["at"], _peer.Form["ex"], _peer.Form["ac"]));
             AssertZipHolds(_files[0], "log lines");
@@ -165,7 +181,7 @@ namespace DS3Explore.Tests
         {
             _peer.Reply = reply;
             Assert.Equal(url, Call<string>(d => DonateLink.GetDonateUrl(u => d(u), null)));
-            Assert.Equal("/projects/donate.php", _peer.Path);
+            Assert.Equal("https://service.example/projects/donate.php", _peer.Url);
         }
 
         [Fact]

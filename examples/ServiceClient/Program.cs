@@ -8,7 +8,7 @@ using Project.Client.Connection;
 namespace Examples.ServiceClient
 {
     /// <summary>
-    /// Talks to the project service (reached through http_proxy): Init, update check, manual bug
+    /// Talks to the project service (reached through https_proxy): Init, update check, manual bug
     /// report with the files given, donate URL (005), then posts a form to the update's download URL
     /// and prints where its file reply was saved (008).
     /// Usage: ServiceClient VERSION [FILE...]

@@ -1,17 +1,20 @@
 // Stand-in for the author's web service that 005_ProjectClient talks to
-// (http://service.example/projects/update.php, bugreport.php, donate.php and the download files).
+// (https://service.example/projects/update.php, bugreport.php, donate.php and the download files).
 // It listens on 127.0.0.1 only; the client's URLs stay and reach it through the proxy setting
-// (http_proxy=http://127.0.0.1:PORT). Its answers are computed from the request and from its
+// (https_proxy=http://127.0.0.1:PORT, see ServiceProxy.cs), trusting the self-signed certificate
+// that it writes to the temp folder (SSL_CERT_FILE). Its answers are computed from the request and from its
 // settings file (projects.json), which is read anew for every request.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography.X509Certificates;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
 namespace ProjectService
@@ -54,9 +57,14 @@ namespace ProjectService
             ServiceSettings settings = LoadSettings();
             int port = args.Length > 1 ? int.Parse(args[1]) : settings.Port;
 
+            X509Certificate2 certificate = ServiceProxy.CreateCertificate();
+            string certificatePath = Path.Combine(Path.GetTempPath(), "ProjectService.pem");
+            File.WriteAllText(certificatePath, certificate.ExportCertificatePem());
+
             WebApplicationBuilder builder = WebApplication.CreateBuilder();
             builder.Logging.ClearProviders();
-            builder.WebHost.UseUrls("http://127.0.0.1:" + port);
+            builder.WebHost.ConfigureKestrel(k => k.ConfigureHttpsDefaults(h => h.ServerCertificate = certificate));
+            builder.WebHost.UseUrls("http://127.0.0.1:0", "https://127.0.0.1:0");
             WebApplication app = builder.Build();
 
             app.MapPost("/projects/update.php", context => Answer(context, "update.php", CheckUpdate));
@@ -64,9 +72,15 @@ namespace ProjectService
             app.MapPost("/projects/bugreport.php", context => Answer(context, "bugreport.php", StoreBugReport));
             app.MapFallback("{*path}", ServeDownload);
 
-            Console.WriteLine("Project service on http://127.0.0.1:{0}, settings {1}", port, _settingsPath);
-            Console.WriteLine("Bug reports are stored in {0}", Folder(settings.ReportFolder));
-            app.Run();
+            app.Start();
+            int[] ports = app.Urls.Select(u => new Uri(u).Port).ToArray();
+            using (new ServiceProxy(port, ports[0], ports[1]))
+            {
+                Console.WriteLine("Project service proxy on http://127.0.0.1:{0}, settings {1}", port, _settingsPath);
+                Console.WriteLine("Its certificate for {0} is in {1}", ServiceProxy.Host, certificatePath);
+                Console.WriteLine("Bug reports are stored in {0}", Folder(settings.ReportFolder));
+                app.WaitForShutdown();
+            }
         }
 
         private static ServiceSettings LoadSettings()

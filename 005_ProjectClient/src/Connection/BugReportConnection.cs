@@ -7,7 +7,7 @@ namespace Project.Client.Connection
 {
     public class BugReportConnection : Connection_PHP
     {
-        private const string _connectionUrl = "http://service.example/projects/bugreport.php";
+        private const string _connectionUrl = "https://service.example/projects/bugreport.php";
         private const int MaxLength_Attempting = 1000;
         private const int MaxLength_Expecting = 1000;
         private const int MaxLength_Actually = 1000;
@@ -29,7 +29,7 @@ namespace Project.Client.Connection
             string zipFilePath = CompressFiles(attachFilePaths);
             var request = new BugReportConnection();
             if (outputCallback != null) request.OutputHandler += outputCallback;
-            request.GenerateWWWRequest(request.HandleSubmitBugReportResponse, responseCallback, null, WWWForm.ProgressKind.None,
+            request.GenerateWWWRequest((s, r, a) => { File.Delete(zipFilePath); request.HandleSubmitBugReportResponse(s, r, a); }, responseCallback, null, WWWForm.ProgressKind.None,
                 new FormData("pn", projectName),
                 new FormData("vn", versionName),
                 new FormData("at", CleanInputString(attempting, MaxLength_Attempting)),

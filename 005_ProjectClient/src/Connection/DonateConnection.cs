@@ -5,7 +5,7 @@ namespace Project.Client.Connection
 {
     public class DonateConnection : Connection_PHP
     {
-        private const string _connectionUrl = "http://service.example/projects/donate.php";
+        private const string _connectionUrl = "https://service.example/projects/donate.php";
         
         public delegate void DonateResponseHandler(string donationUrl);
 

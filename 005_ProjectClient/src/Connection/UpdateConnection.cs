@@ -5,7 +5,7 @@ namespace Project.Client.Connection
 {
     public class UpdateConnection : Connection_PHP
     {
-        private const string _connectionUrl = "http://service.example/projects/update.php";
+        private const string _connectionUrl = "https://service.example/projects/update.php";
 
         public delegate void VersionResponseHandler(UpdateResponseArgs args);
 
