@@ -37,6 +37,7 @@ namespace DS3Explore.Tests
             Assert.Equal(["tex_a", "tex_b"], tpf.Entries.Select(e => e.Name));
             Assert.Equal(DdsA, tpf[0].GetSerializedBytes());
             Assert.Equal(DdsB, tpf[1].GetSerializedBytes());
+            Assert.Empty(TPF.FromBuffer(Tpf(unicode)).Entries);
         }
 
         [Theory]

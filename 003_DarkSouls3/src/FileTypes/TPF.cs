@@ -81,8 +81,9 @@ namespace DarkSouls3.FileTypes
                     throw new FileFormatException($"TPF {name} flagged as neither Unicode nor ASCII names!");
                 }
 
-                // The smallest entry data offset marks where the header and entry table end.
-                int firstFileOffset = int.MaxValue;
+                // The smallest entry data offset marks where the header and entry table end; with
+                // no entries the header ends here.
+                int firstFileOffset = fileCount > 0 ? int.MaxValue : (int)(reader.BaseStream.Position - rootOffset);
                 var entries = new List<ArchiveEntryBase>();
                 for (int i = 0; i < fileCount; i++)
                 {
@@ -102,8 +103,7 @@ namespace DarkSouls3.FileTypes
                 reader.BaseStream.Position = rootOffset;
                 // Reads the header plus the size stated after the signature from the archive
                 // start. Example: a first file at offset 0x80 with a stated size of 0x1000 reads
-                // 0x1080 bytes. With no entries the minimum stays int.MaxValue and this sum
-                // overflows.
+                // 0x1080 bytes.
                 byte[] tpfBytes = reader.ReadBytes(firstFileOffset + sizeWOSig);
                 // The position is restored so the stream is left just after the entry table.
                 reader.BaseStream.Position = currentPosition;
