@@ -68,11 +68,14 @@ namespace DS3Explore.Tests
             Assert.Equal(DdsA, inner[0].GetSerializedBytes());
         }
 
-        [Fact]
-        public void NestedBhf4Pair_OpensFromItsSiblingData()
+        [Theory]
+        [InlineData("m30_0000.tpfbhd", "m30_0000.tpfbdt")]
+        [InlineData("m30_0000.tpfbhd.dcx", "m30_0000.tpfbdt")]
+        [InlineData("M30_0000.TPFBHD", "M30_0000.TPFBDT")]
+        public void NestedBhf4Pair_OpensFromItsSiblingData(string header, string data)
         {
             var (bhf, bdf) = Binder4("BHF4", (0, "tex_a.tpf.dcx", Dcx(Tpf(true, ("tex_a", DdsA)))), (1, "tex_b.tpf", Tpf(true, ("tex_b", DdsB))));
-            var bnd = BND.FromStream(new MemoryStream(Bnd4((0, "m30_0000.tpfbhd", bhf), (1, "m30_0000.tpfbdt", bdf))));
+            var bnd = BND.FromStream(new MemoryStream(Bnd4((0, header, header.EndsWith(".dcx") ? Dcx(bhf) : bhf), (1, data, bdf))));
 
             var bhd = Assert.IsType<BHD>(ArchiveBase.GetArchiveFromEntry(bnd.Entries[0]));
             Assert.Equal(["tex_a.tpf.dcx", "tex_b.tpf"], bhd.Entries.Select(e => e.Name));

@@ -78,13 +78,14 @@ namespace DarkSouls3.FileTypes {
                     }
                 case "bhd": {
                         // create bdt name from bhd
-                        var bdtNameIdx = entry.Name.LastIndexOf(".");
-                        // "x.bhd" becomes "x.bdt". The data file must be a sibling in the same
-                        // parent archive, or the header cannot be opened.
-                        var bdtName = entry.Name.Substring(0, bdtNameIdx + 1);
+                        var bdtNameIdx = entryName.LastIndexOf(".");
+                        // "x.bhd" and "x.bhd.dcx" become "x.bdt", "X.BHD" becomes "X.BDT". The
+                        // data file must be a sibling in the same parent archive, or the header
+                        // cannot be opened.
+                        var bdtName = entryName.Substring(0, bdtNameIdx + 1);
                         {
-                            var bhdExt = entry.Name.Substring(bdtNameIdx + 1);
-                            bdtName += bhdExt.Replace("bhd", "bdt");
+                            var bhdExt = entryName.Substring(bdtNameIdx + 1);
+                            bdtName += bhdExt.Replace("bhd", "bdt").Replace("BHD", "BDT");
                         }
 
                         var bdtEntry = entry.ParentArchive.GetEntryByName(bdtName);
