@@ -70,7 +70,7 @@ namespace DS3Explore.Tests
 
         [Theory]
         [InlineData("m30_0000.tpfbhd", "m30_0000.tpfbdt")]
-        [InlineData("m30_0000.tpfbhd.dcx", "m30_0000.tpfbdt")]
+        [InlineData("map/m30_0000.tpfbhd.dcx", "map/m30_0000.tpfbdt")]
         [InlineData("M30_0000.TPFBHD", "M30_0000.TPFBDT")]
         public void NestedBhf4Pair_OpensFromItsSiblingData(string header, string data)
         {

@@ -51,7 +51,7 @@ namespace DarkSouls3.FileTypes {
         public static ArchiveBase GetArchiveFromEntry(ArchiveEntryBase entry) {
             var entryName = entry.Name;
             if (Path.GetExtension(entry.Name).ToLower() == ".dcx") {
-                entryName = Path.GetFileNameWithoutExtension(entryName);
+                entryName = Path.ChangeExtension(entryName, null);
             }
 
             if (Path.GetExtension(entryName).ToLower() == ".tpf") {
