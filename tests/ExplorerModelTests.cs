@@ -80,6 +80,20 @@ namespace DS3Explore.Tests
         }
 
         [Theory]
+        [InlineData("m38_00_magma_01_v", "/map/m38/m38_0001.tpf")]
+        [InlineData("m41_00_m37_00_bldgA_pillar_03_a", "/map/m41/m41_0001.tpf")]
+        public void MeshTextureLocator_MapbndMesh_FindsTextureInTheBhdOfItsRange(string texture, string bhd)
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "ExplorerModelTests_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            var (bhf, bdf) = Binder4("BHF4", (0, texture + ".tpf.dcx", Dcx(Tpf(true, (texture, DdsA)))));
+            RootPair(dir, "Data5", null, ((bhd + "bhd").GetHash(), bhf), ((bhd + "bdt").GetHash(), bdf));
+            var archives = ArchiveScanner.ScanRootArchives(dir, Path.Combine(AppContext.BaseDirectory, "ArchiveNames.txt"));
+
+            Assert.Equal(DdsA, new MeshTextureLocator(new AccessPath(archives[5]), archives).Find(texture));
+        }
+
+        [Theory]
         [InlineData("g_DiffuseTexture", Param.Diffuse, "c5180_a")]
         [InlineData("SAT_Equip_snp_Texture2D_4_NormalMap_0", Param.Bump, "c5180_a")]
         [InlineData("g_SpecularTexture", Param.Specular, "c5180_a")]

@@ -384,179 +384,179 @@ namespace DS3Explore.DS3Helpers
 			if (specialExceptionAccessPath != null) res.Add(specialExceptionAccessPath);
 
 			// Step 3: Textures are spread alphabetically over the BHDs; pick the BHD whose range holds the texture name.
-			if (string.Compare(textureName, "m30_00_o1290_bookshelf_01_a") <= 0)
+			if (string.Compare(textureName, "m30_00_o1290_bookshelf_01_a", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m30/m30_0000.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m30_00_o309177_01_n") <= 0)
+			else if (string.Compare(textureName, "m30_00_o309177_01_n", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m30/m30_0001.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m30_00_o4820_pillar_02_a") <= 0)
+			else if (string.Compare(textureName, "m30_00_o4820_pillar_02_a", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m30/m30_0002.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m30_m35_00_o324014_r_l") <= 0)
+			else if (string.Compare(textureName, "m30_m35_00_o324014_r_l", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m30/m30_0003.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m31_00_enkei_oujo_00_n") <= 0)
+			else if (string.Compare(textureName, "m31_00_enkei_oujo_00_n", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m31/m31_0000.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m31_00_rockwall_13_n_l") <= 0)
+			else if (string.Compare(textureName, "m31_00_rockwall_13_n_l", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m31/m31_0001.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m31_00_stonefloor_14_n") <= 0)
+			else if (string.Compare(textureName, "m31_00_stonefloor_14_n", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m31/m31_0002.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m31_00_woodwall_01_n_l") <= 0)
+			else if (string.Compare(textureName, "m31_00_woodwall_01_n_l", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m31/m31_0003.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m32_00_Mountain007_n") <= 0)
+			else if (string.Compare(textureName, "m32_00_Mountain007_n", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m32/m32_0000.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m32_00_o324030_stone_tablet_02_n") <= 0)
+			else if (string.Compare(textureName, "m32_00_o324030_stone_tablet_02_n", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m32/m32_0001.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m32_00_o329210_8_n") <= 0)
+			else if (string.Compare(textureName, "m32_00_o329210_8_n", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m32/m32_0002.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m32_tree_05_r_l") <= 0)
+			else if (string.Compare(textureName, "m32_tree_05_r_l", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m32/m32_0003.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m33_00_o324020_grace_01_a") <= 0)
+			else if (string.Compare(textureName, "m33_00_o324020_grace_01_a", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m33/m33_0000.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m33_00_o331060_01_a") <= 0)
+			else if (string.Compare(textureName, "m33_00_o331060_01_a", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m33/m33_0001.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m33_00_o331319_wall_01_a") <= 0)
+			else if (string.Compare(textureName, "m33_00_o331319_wall_01_a", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m33/m33_0002.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m33_waterplant_03_m_l") <= 0)
+			else if (string.Compare(textureName, "m33_waterplant_03_m_l", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m33/m33_0003.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m34_00_o309304_parth_01_n") <= 0)
+			else if (string.Compare(textureName, "m34_00_o309304_parth_01_n", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m34/m34_0000.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m34_00_o4820_pillar01_n") <= 0)
+			else if (string.Compare(textureName, "m34_00_o4820_pillar01_n", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m34/m34_0001.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m34_01_o401156_02_n") <= 0)
+			else if (string.Compare(textureName, "m34_01_o401156_02_n", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m34/m34_0002.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m34_WoodPlank_05_r_l") <= 0)
+			else if (string.Compare(textureName, "m34_WoodPlank_05_r_l", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m34/m34_0003.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m35_00_o314024_arch_01_n") <= 0)
+			else if (string.Compare(textureName, "m35_00_o314024_arch_01_n", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m35/m35_0000.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m35_00_o350015_04_a") <= 0)
+			else if (string.Compare(textureName, "m35_00_o350015_04_a", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m35/m35_0001.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m35_00_o350207_a") <= 0)
+			else if (string.Compare(textureName, "m35_00_o350207_a", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m35/m35_0002.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m35_00_WoodPlank_05_r_l") <= 0)
+			else if (string.Compare(textureName, "m35_00_WoodPlank_05_r_l", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m35/m35_0003.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m37_00_c5225_body_03_n") <= 0)
+			else if (string.Compare(textureName, "m37_00_c5225_body_03_n", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m37/m37_0000.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m37_00_o373016_n") <= 0)
+			else if (string.Compare(textureName, "m37_00_o373016_n", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m37/m37_0001.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m37_00_Outside_GrassyMud_n") <= 0)
+			else if (string.Compare(textureName, "m37_00_Outside_GrassyMud_n", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m37/m37_0002.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m37_00_WoodTile_00_a_l") <= 0)
+			else if (string.Compare(textureName, "m37_00_WoodTile_00_a_l", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m37/m37_0003.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m38_00m34_00_o304870_02_r_l") <= 0)
+			else if (string.Compare(textureName, "m38_00m34_00_o304870_02_r_l", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m38/m38_0000.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m38_00_magma_01_v") <= 0)
+			else if (string.Compare(textureName, "m38_00_magma_01_v", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m38/m38_0001.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m38_00_o330005_n") <= 0)
+			else if (string.Compare(textureName, "m38_00_o330005_n", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m38/m38_0002.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m38_00_WP_A_2025_r_l") <= 0)
+			else if (string.Compare(textureName, "m38_00_WP_A_2025_r_l", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m38/m38_0003.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m39_00_m30_00_sewage_01_n") <= 0)
+			else if (string.Compare(textureName, "m39_00_m30_00_sewage_01_n", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m39/m39_0000.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m39_00_statue_00_a") <= 0)
+			else if (string.Compare(textureName, "m39_00_statue_00_a", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m39/m39_0001.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m39_m37_00_BonFireChurchPlasterWall_s_l") <= 0)
+			else if (string.Compare(textureName, "m39_m37_00_BonFireChurchPlasterWall_s_l", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m39/m39_0002.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m39_m40_00_rock_44_n_l") <= 0)
+			else if (string.Compare(textureName, "m39_m40_00_rock_44_n_l", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m39/m39_0003.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m40_00_GroundTile_Single_300_n_l") <= 0)
+			else if (string.Compare(textureName, "m40_00_GroundTile_Single_300_n_l", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m40/m40_0000.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m40_00_o2400_10_pattern2_a") <= 0)
+			else if (string.Compare(textureName, "m40_00_o2400_10_pattern2_a", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m40/m40_0001.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m40_00_rockwall_323_r_l") <= 0)
+			else if (string.Compare(textureName, "m40_00_rockwall_323_r_l", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m40/m40_0002.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m40_o364002_trunk_r_l") <= 0)
+			else if (string.Compare(textureName, "m40_o364002_trunk_r_l", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m40/m40_0003.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m41_00m32_00_o324005_stone_02_r_l") <= 0)
+			else if (string.Compare(textureName, "m41_00m32_00_o324005_stone_02_r_l", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m41/m41_0000.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m41_00_m37_00_bldgA_pillar_03_a") <= 0)
+			else if (string.Compare(textureName, "m41_00_m37_00_bldgA_pillar_03_a", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m41/m41_0001.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m41_00_m40_00_o4820_carpet_b_02_a") <= 0)
+			else if (string.Compare(textureName, "m41_00_m40_00_o4820_carpet_b_02_a", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m41/m41_0002.tpfbhd", textureName));
 			}
-			else if (string.Compare(textureName, "m41_00_Test_sun_000_a_l") <= 0)
+			else if (string.Compare(textureName, "m41_00_Test_sun_000_a_l", StringComparison.OrdinalIgnoreCase) <= 0)
 			{
 				res.Add(GenerateAlphabeticalAccessPath_MAPBND(@"/map/m41/m41_0003.tpfbhd", textureName));
 			}
