@@ -44,7 +44,7 @@ namespace Project.Client.WPF {
 				text = "Bug Report Success!";
 			ProjectClient.TryOutput(text);
 			e.Handled = true;
-			DialogResult = true;
+			DialogResult = !_outputIsError;
 		}
 
 		private void HandleBugReport( bool success ) {
