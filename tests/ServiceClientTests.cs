@@ -207,5 +207,39 @@ namespace DS3Explore.Tests
             Assert.Equal(System.IO.Path.Combine(System.IO.Path.GetTempPath(), name), response.Response);
             Assert.Equal(_peer.FileReply, File.ReadAllBytes(response.Response));
         }
+
+        [Fact]
+        public void FormPost_FileReplyWithADispositionTypeOnly_IsNamedAfterTheUrl()
+        {
+            var server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            IWebProxy proxy = WebRequest.DefaultWebProxy;
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port);
+            Task.Run(() =>
+            {
+                using (TcpClient client = server.AcceptTcpClient())
+                {
+                    NetworkStream stream = client.GetStream();
+                    string request = "";
+                    var buffer = new byte[4096];
+                    while (!request.EndsWith("--\r\n")) request += System.Text.Encoding.ASCII.GetString(buffer, 0, stream.Read(buffer));
+                    stream.Write(System.Text.Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: application/zip\r\nContent-Disposition: attachment\r\n\r\nPK"));
+                }
+            });
+            try
+            {
+                string name = Guid.NewGuid() + ".zip";
+                var form = new WWWForm();
+                form.AddField("pn", "DS3Explore");
+                WWWFormPostResponse response = Call<WWWFormPostResponse>(d => form.SendPost("http://service.example/projects/files/" + name, r => d(r)));
+                Assert.Equal(System.IO.Path.Combine(System.IO.Path.GetTempPath(), name), response.Response);
+            }
+            finally
+            {
+                WebRequest.DefaultWebProxy = proxy;
+                server.Stop();
+            }
+        }
+
     }
 }

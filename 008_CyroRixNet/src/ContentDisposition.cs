@@ -14,11 +14,11 @@ namespace CyroRix.Net
         internal string Type { get; private set; }
 
         /// <summary>
-        /// Group 1 is the disposition type before the first ';'; groups 2 and 3 capture each key
-        /// and its double-quoted value, repeated. Unquoted values do not match and cause a
+        /// Group 1 is the disposition type before the first ';', if any; groups 2 and 3 capture each
+        /// key and its double-quoted value, repeated. Unquoted values do not match and cause a
         /// FormatException.
         /// </summary>
-        private static readonly Regex MainRegex = new Regex("^([^;]+);(?:\\s*([^=]+)=(\"[^\"]*\");?)*$",
+        private static readonly Regex MainRegex = new Regex("^([^;]+);?(?:\\s*([^=]+)=(\"[^\"]*\");?)*$",
         RegexOptions.Compiled);
 
         internal ContentDisposition(String s)

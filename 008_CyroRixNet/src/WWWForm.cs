@@ -291,8 +291,8 @@ namespace CyroRix.Net
                                 // Content-Disposition header present, create object
                                 ContentDisposition contentDispositionObject = new ContentDisposition(contentDisposition);
                                 // GetFileName drops any directory part, keeping the saved file
-                                // inside the temp folder.
-                                filename = Path.GetFileName(contentDispositionObject.Filename);
+                                // inside the temp folder; without a filename the Uri's is used.
+                                filename = Path.GetFileName(contentDispositionObject.Filename ?? webResponse.ResponseUri.OriginalString);
                             }
 
                             // Use the system temp directory and return the full path
@@ -317,8 +317,8 @@ namespace CyroRix.Net
                                             if (args.ProgressMethod == ProgressKind.Read && args.ProgressHandler != null)
                                             {
                                                 // ContentLength is -1 when the server sends no
-                                                // length, which makes this ratio negative.
-                                                args.ProgressHandler(((float)byteReadCount) / webResponse.ContentLength, "Downloading...");
+                                                // length; the ratio is then reported as 0.
+                                                args.ProgressHandler(webResponse.ContentLength > 0 ? ((float)byteReadCount) / webResponse.ContentLength : 0, "Downloading...");
                                             }
                                         }
                                     }
@@ -356,6 +356,8 @@ namespace CyroRix.Net
             {
                 response.Result = ResponseType.Failure;
                 response.Response = ex.Message;
+                // An error status's response is disposed here, as the using above never got it.
+                (ex as WebException)?.Response?.Dispose();
             }
 
             // Reported for every progress kind, so callers may see "Done" twice after a download.
