@@ -241,5 +241,23 @@ namespace DS3Explore.Tests
             }
         }
 
+        private class FilePost : Connection_PHP
+        {
+            protected override string ConnectionUrl { get { return "http://service.example/projects/update.php"; } }
+
+            public void Post(string file, Action<string> done)
+            {
+                GenerateWWWRequest((s, r, a) => done(s + " " + r), null, null, WWWForm.ProgressKind.None, new FormData(file));
+            }
+        }
+
+        [Fact]
+        public void ConnectionPost_OfAMissingFile_FailsAndTheNextPostIsSent()
+        {
+            var post = new FilePost();
+            string missing = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".txt");
+            Assert.StartsWith("False Could not find file", Call<string>(d => post.Post(missing, d)));
+            Assert.Equal("True ", Call<string>(d => post.Post(TempFile("up.txt", "x"), d)));
+        }
     }
 }

@@ -85,8 +85,16 @@ namespace CyroRix.Net
 
             BackgroundWorker worker = new BackgroundWorker();
             worker.DoWork += Worker_DoWork;
+            // An exception while building or sending the form completes the request as a failure.
+            worker.RunWorkerCompleted += (o, e) =>
+            {
+                if (e.Error != null)
+                {
+                    HandlePostComplete(new WWWFormPostResponse { Result = ResponseType.Failure, Response = e.Error.Message, Arg = new WWWFormPostResultArg { CompleteHandler = completeHandler, Arg = arg } });
+                }
+            };
             // The whole form is built and sent off the calling thread; all handlers, including
-            // OutputHandler, run on worker or I/O threads.
+            // OutputHandler, run on worker or I/O threads (that failure on the caller's context, if any).
             worker.RunWorkerAsync(workArgs);
         }
 
