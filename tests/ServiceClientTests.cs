@@ -223,5 +223,57 @@ namespace DS3Explore.Tests
             Assert.Equal(System.IO.Path.Combine(System.IO.Path.GetTempPath(), name), response.Response);
             Assert.Equal(_peer.FileReply, File.ReadAllBytes(response.Response));
         }
+
+        [Fact]
+        public void FormPost_FileReplyWithADispositionTypeOnly_IsNamedAfterTheUrl()
+        {
+            var server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            IWebProxy proxy = WebRequest.DefaultWebProxy;
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port);
+            Task.Run(() =>
+            {
+                using (TcpClient client = server.AcceptTcpClient())
+                {
+                    NetworkStream stream = client.GetStream();
+                    string request = "";
+                    var buffer = new byte[4096];
+                    while (!request.EndsWith("--\r\n")) request += System.Text.Encoding.ASCII.GetString(buffer, 0, stream.Read(buffer));
+                    stream.Write(System.Text.Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: application/zip\r\nContent-Disposition: attachment\r\n\r\nPK"));
+                }
+            });
+            try
+            {
+                string name = Guid.NewGuid() + ".zip";
+                var form = new WWWForm();
+                form.AddField("pn", "DS3Explore");
+                WWWFormPostResponse response = Call<WWWFormPostResponse>(d => form.SendPost("http://service.example/projects/files/" + name, r => d(r)));
+                Assert.Equal(System.IO.Path.Combine(System.IO.Path.GetTempPath(), name), response.Response);
+            }
+            finally
+            {
+                WebRequest.DefaultWebProxy = proxy;
+                server.Stop();
+            }
+        }
+
+        private class FilePost : Connection_PHP
+        {
+            protected override string ConnectionUrl { get { return "http://service.example/projects/update.php"; } }
+
+            public void Post(string file, Action<string> done)
+            {
+                GenerateWWWRequest((s, r, a) => done(s + " " + r), null, null, WWWForm.ProgressKind.None, new FormData(file));
+            }
+        }
+
+        [Fact]
+        public void ConnectionPost_OfAMissingFile_FailsAndTheNextPostIsSent()
+        {
+            var post = new FilePost();
+            string missing = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".txt");
+            Assert.StartsWith("False Could not find file", Call<string>(d => post.Post(missing, d)));
+            Assert.Equal("True ", Call<string>(d => post.Post(TempFile("up.txt", "x"), d)));
+        }
     }
 }
