@@ -24,7 +24,7 @@ namespace DS3Explore.Tests
     /// <summary>
     /// Loopback peer for the service's URLs, reached through WebRequest.DefaultWebProxy (the stand-in's
     /// ServiceProxy, trusting only the peer's certificate): keeps the last request's URL, posted form and
-    /// its first file, and answers Reply as text or FileReply as a download.
+    /// its first file, and answers Reply as text or FileReply as a download (named FileName, if set).
     /// </summary>
     public sealed class ServicePeer : IDisposable
     {
@@ -54,7 +54,7 @@ namespace DS3Explore.Tests
                 Received.Set();
                 if (FileReply == null) { await c.Response.WriteAsync(Reply); return; }
                 c.Response.ContentType = "application/octet-stream";
-                c.Response.Headers.ContentDisposition = "attachment; filename=\"" + FileName + "\"";
+                c.Response.Headers.ContentDisposition = FileName == null ? "attachment" : "attachment; filename=\"" + FileName + "\"";
                 await c.Response.Body.WriteAsync(FileReply);
             });
             _app.StartAsync().Wait();
@@ -227,34 +227,13 @@ namespace DS3Explore.Tests
         [Fact]
         public void FormPost_FileReplyWithADispositionTypeOnly_IsNamedAfterTheUrl()
         {
-            var server = new TcpListener(IPAddress.Loopback, 0);
-            server.Start();
-            IWebProxy proxy = WebRequest.DefaultWebProxy;
-            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port);
-            Task.Run(() =>
-            {
-                using (TcpClient client = server.AcceptTcpClient())
-                {
-                    NetworkStream stream = client.GetStream();
-                    string request = "";
-                    var buffer = new byte[4096];
-                    while (!request.EndsWith("--\r\n")) request += System.Text.Encoding.ASCII.GetString(buffer, 0, stream.Read(buffer));
-                    stream.Write(System.Text.Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: application/zip\r\nContent-Disposition: attachment\r\n\r\nPK"));
-                }
-            });
-            try
-            {
-                string name = Guid.NewGuid() + ".zip";
-                var form = new WWWForm();
-                form.AddField("pn", "DS3Explore");
-                WWWFormPostResponse response = Call<WWWFormPostResponse>(d => form.SendPost("http://service.example/projects/files/" + name, r => d(r)));
-                Assert.Equal(System.IO.Path.Combine(System.IO.Path.GetTempPath(), name), response.Response);
-            }
-            finally
-            {
-                WebRequest.DefaultWebProxy = proxy;
-                server.Stop();
-            }
+            string name = Guid.NewGuid() + ".zip";
+            _peer.FileName = null;
+            _peer.FileReply = new byte[] { 80, 75 };
+            var form = new WWWForm();
+            form.AddField("pn", "DS3Explore");
+            WWWFormPostResponse response = Call<WWWFormPostResponse>(d => form.SendPost("https://service.example/projects/files/" + name, r => d(r)));
+            Assert.Equal(System.IO.Path.Combine(System.IO.Path.GetTempPath(), name), response.Response);
         }
 
         private class FilePost : Connection_PHP
