@@ -90,11 +90,17 @@ namespace CyroRix.Net
             {
                 if (e.Error != null)
                 {
-                    HandlePostComplete(new WWWFormPostResponse { Result = ResponseType.Failure, Response = e.Error.Message, Arg = new WWWFormPostResultArg { CompleteHandler = completeHandler, Arg = arg } });
+                    HandlePostComplete(new WWWFormPostResponse
+                    {
+                        Result = ResponseType.Failure,
+                        Response = e.Error.Message,
+                        Arg = new WWWFormPostResultArg { CompleteHandler = completeHandler, Arg = arg },
+                    });
                 }
             };
             // The whole form is built and sent off the calling thread; all handlers, including
-            // OutputHandler, run on worker or I/O threads (that failure on the caller's context, if any).
+            // OutputHandler, run on worker or I/O threads, except that failure, which runs on the
+            // caller's synchronization context if it has one.
             worker.RunWorkerAsync(workArgs);
         }
 

@@ -2,8 +2,8 @@
 // (https://service.example/projects/update.php, bugreport.php, donate.php and the download files).
 // It listens on 127.0.0.1 only; the client's URLs stay and reach it through the proxy setting
 // (https_proxy=http://127.0.0.1:PORT, see ServiceProxy.cs), trusting the self-signed certificate
-// that it writes to the temp folder (SSL_CERT_FILE). Its answers are computed from the request and from its
-// settings file (projects.json), which is read anew for every request.
+// that it writes to the temp folder (SSL_CERT_FILE). Its answers are computed from the request and
+// from its settings file (projects.json), which is read anew for every request.
 using System;
 using System.Collections.Generic;
 using System.IO;
