@@ -39,7 +39,7 @@ public class Codec_DDSDLL : MonoBehaviour {
 				var color = colors [i];
 				// Normal maps keep only the red channel, copied into red and green; blue is zeroed
 				// and alpha forced opaque.
-				colors [i] = new Color32 (color.r, color.r, (byte) 0, (byte)0XFF);
+				colors [i] = new Color32 (color.r, color.r, 0, 0XFF);
 			}
 			break;
 		case TextureType.SpecularMap:
@@ -48,9 +48,9 @@ public class Codec_DDSDLL : MonoBehaviour {
 				// Specular maps become a fixed grey of 51 per channel, with the source red channel
 				// carried into alpha.
 				colors [i] = new Color32 ( 
-					(byte) 51, 
-					(byte) 51, 
-					(byte) 51, 
+					51, 
+					51, 
+					51, 
 					color.r
 				);
 			}
@@ -97,9 +97,9 @@ public class Codec_DDSDLL : MonoBehaviour {
 				var color = colors [i];
 				colors [i] = InvertColor(
 					new Color32 (
-						(byte) 51, 
-						(byte) 51, 
-						(byte) 51, 
+						51, 
+						51, 
+						51, 
 						color.r
 					));
 			}

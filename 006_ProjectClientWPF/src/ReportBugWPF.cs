@@ -5,8 +5,8 @@ using CyroRix.WPF.CustomControls;
 namespace Project.Client.WPF {
 	public static class ReportBugWPF {
 		public static void ShowDialog(WWWOutputHandler outputCallback) {
-			var report_bug = new ReportBug();
-			bool? result = report_bug.ShowDialog();
+			var reportBug = new ReportBug();
+			bool? result = reportBug.ShowDialog();
 			if (result != null && result.Value)
 				outputCallback("Bug Report Sent");
 		}

@@ -66,7 +66,7 @@ namespace Project.Client.WPF {
 						int result;
 						while ((result = responseStream.Read(buffer, 0, buffer.Length)) > 0) {
 							file.Write(buffer, 0, result);
-							int progress = (int) Math.Ceiling((float) (file.Length)/(float) (response.ContentLength)*
+							int progress = (int) Math.Ceiling((float) (file.Length)/response.ContentLength*
 															  100.0f);
 							worker.ReportProgress(progress);
 						}

@@ -41,9 +41,9 @@ namespace CyroRix.Net
 
                 // Create the Web Request
                 WebRequest request = WebRequest.Create(url);
-                using (WebResponse response_obj = request.GetResponse())
+                using (WebResponse webResponse = request.GetResponse())
                 {
-                    using (Stream responseStream = response_obj.GetResponseStream())
+                    using (Stream responseStream = webResponse.GetResponseStream())
                     {
                         using (StreamReader sr = new StreamReader(responseStream, encoding))
                         {

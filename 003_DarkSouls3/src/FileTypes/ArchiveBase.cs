@@ -65,8 +65,8 @@ namespace DarkSouls3.FileTypes {
             }
 
             // Throws ArgumentOutOfRangeException when the name is shorter than three characters.
-            var lowercaseEntryName = entryName.Substring(entryName.Length - 3).ToLower();
-            switch (lowercaseEntryName) {
+            var lowercaseSuffix = entryName.Substring(entryName.Length - 3).ToLower();
+            switch (lowercaseSuffix) {
                 case "bnd": {
                         using (var ms = new MemoryStream()) {
                             entry.WriteBytesToStream(ms);

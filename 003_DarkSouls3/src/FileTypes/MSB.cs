@@ -96,22 +96,22 @@ namespace DarkSouls3.FileTypes
             {
                 throw new FileFormatException("Invalid MSB Section Entry Count");
             }
-            var entryOffSets = new long[entries];
+            var entryOffsets = new long[entries];
             for (int i = 0; i < entries; i++)
             {
-                entryOffSets[i] = reader.ReadInt64();
+                entryOffsets[i] = reader.ReadInt64();
             }
             long nextHeaderOffset = reader.ReadInt64();
             // Entry 0 is not a record but the offset of the section's name string, which is how
             // sections are matched by StructureName.
-            reader.BaseStream.Seek(rootPos + entryOffSets[0], SeekOrigin.Begin);
+            reader.BaseStream.Seek(rootPos + entryOffsets[0], SeekOrigin.Begin);
             var structureName = reader.ReadWStrFromHere();
 
             nextStOffset = nextHeaderOffset;
             return new MSB_SectionHeader
             {
                 StructureName = structureName,
-                EntryOffsets = entryOffSets
+                EntryOffsets = entryOffsets
             };
         }
 
@@ -284,14 +284,14 @@ namespace DarkSouls3.FileTypes
         {
             // All string and data offsets inside an event entry are relative to the start of the
             // entry, captured here.
-            var nameOffset = reader.BaseStream.Position;
-            Name = reader.ReadWStrFromAddress(nameOffset);
+            var rootPos = reader.BaseStream.Position;
+            Name = reader.ReadWStrFromAddress(rootPos);
             reader.BaseStream.Seek(4, SeekOrigin.Current);
             ID = reader.ReadInt32();
             Type = (EventType)reader.ReadInt32();
             reader.BaseStream.Seek(4, SeekOrigin.Current);
             reader.BaseStream.Seek(4, SeekOrigin.Current);
-            var padding0_offset = reader.ReadInt64();
+            var eventDataOffset = reader.ReadInt64();
             var unkOffset_0 = reader.ReadInt64();
 
             // Save our current position, seek to the special data
@@ -299,7 +299,7 @@ namespace DarkSouls3.FileTypes
             // The event-specific block sits at an offset relative to the entry start; after
             // reading the point index from it the reader goes back so the caller's position is
             // unchanged.
-            reader.BaseStream.Position = nameOffset + padding0_offset;
+            reader.BaseStream.Position = rootPos + eventDataOffset;
 
             reader.BaseStream.Seek(4, SeekOrigin.Current);
             PointIndex = reader.ReadInt32();

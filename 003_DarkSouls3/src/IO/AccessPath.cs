@@ -170,15 +170,15 @@ namespace DarkSouls3.IO {
         /// Walks one step per call. Name matching ignores case, ID matching is exact, and index
         /// matching uses the position in Entries. The first match wins.
         /// </summary>
-        private ArchiveEntryBase GetEntryAtDepth(int pathDepth, ArchiveBase rootArchive) {
+        private ArchiveEntryBase GetEntryAtDepth(int pathDepth, ArchiveBase archive) {
             if (pathDepth + 1 == _accessPathDatums.Count) {
                 var pathNode = _accessPathDatums[pathDepth];
                 // An ID or index step has a null name; an empty string stands in so that ToLower
                 // is not called on null.
                 var targetNodeName = (pathNode.Name == null) ? string.Empty : pathNode.Name.ToLower();
 
-                for (var i = 0; i < rootArchive.Entries.Count; ++i) {
-                    var entry = rootArchive.Entries[i];
+                for (var i = 0; i < archive.Entries.Count; ++i) {
+                    var entry = archive.Entries[i];
                     if ((pathNode.Type == PathTokenType.Name && targetNodeName == entry.Name.ToLower())
                         || (pathNode.Type == PathTokenType.ID && pathNode.ID == entry.ID)
                         || (pathNode.Type == PathTokenType.Index && pathNode.Index == i)) {
@@ -191,8 +191,8 @@ namespace DarkSouls3.IO {
                 var targetNodeName = (pathNode.Name == null) ? string.Empty : pathNode.Name.ToLower();
 
                 ArchiveBase subArchive = null;
-                for (var i = 0; i < rootArchive.Entries.Count; ++i) {
-                    var entry = rootArchive.Entries[i];
+                for (var i = 0; i < archive.Entries.Count; ++i) {
+                    var entry = archive.Entries[i];
                     if ((pathNode.Type == PathTokenType.Name && targetNodeName == entry.Name.ToLower())
                         || (pathNode.Type == PathTokenType.ID && pathNode.ID == entry.ID)
                         || (pathNode.Type == PathTokenType.Index && pathNode.Index == i)) {
@@ -248,23 +248,23 @@ namespace DarkSouls3.IO {
             var resultStr = new StringBuilder();
             resultStr.AppendFormat("[{0}]", (RootArchive != null) ? Path.GetFileName(RootArchive.Name) : "<none>");
 
-            foreach (var entry in _accessPathDatums) {
-                switch (entry.Type) {
+            foreach (var datum in _accessPathDatums) {
+                switch (datum.Type) {
                     case PathTokenType.Name:
                         // Names containing a colon are shortened to their file name so that the
                         // output stays short.
-                        if (entry.Name.Contains(":")) {
-                            resultStr.AppendFormat(" | {0}", Path.GetFileName(entry.Name));
+                        if (datum.Name.Contains(":")) {
+                            resultStr.AppendFormat(" | {0}", Path.GetFileName(datum.Name));
                         }
                         else {
-                            resultStr.AppendFormat(" | {0}", entry.Name);
+                            resultStr.AppendFormat(" | {0}", datum.Name);
                         }
                         break;
                     case PathTokenType.ID:
-                        resultStr.AppendFormat(" | [ID]{0}", entry.ID);
+                        resultStr.AppendFormat(" | [ID]{0}", datum.ID);
                         break;
                     case PathTokenType.Index:
-                        resultStr.AppendFormat(" | [Index]{0}", entry.Index);
+                        resultStr.AppendFormat(" | [Index]{0}", datum.Index);
                         break;
                     default:
                         resultStr.Append("<error>");

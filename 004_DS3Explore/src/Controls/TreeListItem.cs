@@ -77,17 +77,17 @@ namespace DS3Explore.Controls
 
         private void ChangeFocus(TreeNode node)
         {
-            TreeList tv = node.Tree;
-            if (tv != null)
+            TreeList tree = node.Tree;
+            if (tree != null)
             {
-                TreeListItem tvi = tv.ItemContainerGenerator.ContainerFromItem(node) as TreeListItem;
-                if (tvi != null)
+                TreeListItem item = tree.ItemContainerGenerator.ContainerFromItem(node) as TreeListItem;
+                if (item != null)
                 {
-                    tvi.Focus();
+                    item.Focus();
                 }
                 else
                 {
-                    tv.PendingFocusNode = node;
+                    tree.PendingFocusNode = node;
                 }
             }
         }

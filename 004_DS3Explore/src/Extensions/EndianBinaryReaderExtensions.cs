@@ -18,40 +18,40 @@ namespace DS3Explore.Extensions
 
             // Bytes per character, measured from one ASCII character; only 1, 2 or 4 is accepted.
             // For example, UTF-16 gives 2, so the buffer starts at 256 bytes.
-            int length = encoding.GetByteCount("e");
-            if (length != 1 && length != 2 && length != 4)
+            int charSize = encoding.GetByteCount("e");
+            if (charSize != 1 && charSize != 2 && charSize != 4)
             {
                 throw new Exception("Invalid character size in encoding");
             }
             int byteIndex = 0;
 
-            var step = STEP_CHUNK * length;
+            var step = STEP_CHUNK * charSize;
             byte[] buffer = new byte[step];
             for (; ; )
             {
                 // Grows by another 128 characters' worth whenever the next character would not
                 // fit.
-                if (byteIndex + length > buffer.Length)
+                if (byteIndex + charSize > buffer.Length)
                 {
                     Array.Resize(ref buffer, buffer.Length + step);
                 }
 
-                int read = reader.BaseStream.Read(buffer, byteIndex, length);
+                int read = reader.BaseStream.Read(buffer, byteIndex, charSize);
                 // A short read at the end of the stream throws instead of returning a partial
                 // string.
-                if (read != length)
+                if (read != charSize)
                 {
                     throw new Exception("Stream not correct length for encoding");
                 }
 
-                string str = encoding.GetString(buffer, byteIndex, length);
+                string str = encoding.GetString(buffer, byteIndex, charSize);
                 // The terminator is consumed from the stream but left out of the result.
                 if (str == nullTerminator)
                 {
                     break;
                 }
 
-                byteIndex += length;
+                byteIndex += charSize;
             }
 
             string result = "";

@@ -11,8 +11,7 @@ namespace DS3Explore.Extensions
             // Everything up to the first colon and any leading slashes are dropped, so "C:\a\b"
             // joined to "out" gives "out\a\b" rather than a rooted path.
             string result = index != -1 ? other.Substring(index + 1).TrimStart('/', '\\') : other.TrimStart('/', '\\');
-            string newpath = Path.Combine(str, result);
-            return newpath;
+            return Path.Combine(str, result);
         }
     }
 }

@@ -22,11 +22,11 @@ namespace DS3Explore.Models
             {
                 if (archive != null)
                 {
-                    ArchiveModel nextNode = new ArchiveModel(Path.GetFileNameWithoutExtension(archive.Name), -1, -1, -1);
-                    tree.Root.Children.Add(nextNode);
+                    ArchiveModel archiveNode = new ArchiveModel(Path.GetFileNameWithoutExtension(archive.Name), -1, -1, -1);
+                    tree.Root.Children.Add(archiveNode);
                     foreach (var model in GenerateEntriesTree(archive, new AccessPath(null)).OrderBy(e => e.Name))
                     {
-                        nextNode.Children.Add(model);
+                        archiveNode.Children.Add(model);
                     }
                 }
             }

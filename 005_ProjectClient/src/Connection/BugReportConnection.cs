@@ -72,8 +72,8 @@ namespace Project.Client.Connection
 
         private string CleanInputString(string str, int maxLength)
         {
-            foreach (var whiteChar in _reservedCharacters)
-                str = str.Replace(whiteChar, String.Empty);
+            foreach (var reservedCharacter in _reservedCharacters)
+                str = str.Replace(reservedCharacter, String.Empty);
             str = str.Substring(0, Math.Min(str.Length, maxLength));
             return str;
         }

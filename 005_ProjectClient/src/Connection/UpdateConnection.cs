@@ -32,8 +32,7 @@ namespace Project.Client.Connection
             UpdateResponseArgs handlerArgs = new UpdateResponseArgs(success);
             if (success)
             {
-                char c0 = response[0];
-                handlerArgs.Outdated = c0 == '1';
+                handlerArgs.Outdated = response[0] == '1';
                 if (handlerArgs.Outdated)
                 {
 
