@@ -1,4 +1,4 @@
-// Stands in for Codec_DDS, the DDS decoding library that 002_part's script calls (no registry serves it):
+// Stands in for Codec_DDS, the DDS decoding library that Codec_DDSDLL's script calls (no registry serves it):
 // only the called members. The decoding is handed on to the BCnEncoder.Net package.
 using System;
 using System.IO;

@@ -1,4 +1,4 @@
-// Stand-in for the author's web service that 005_ProjectClient talks to
+// Stand-in for the author's web service that Project.Client talks to
 // (https://service.example/projects/update.php, bugreport.php, donate.php and the download files).
 // It listens on 127.0.0.1 only; the client's URLs stay and reach it through the proxy setting
 // (https_proxy=http://127.0.0.1:PORT, see ServiceProxy.cs), trusting the self-signed certificate

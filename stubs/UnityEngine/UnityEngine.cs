@@ -1,5 +1,5 @@
 // Stands in for UnityEngine, the Unity engine that hosts the renderer's scripts (not rebuilt here):
-// only the members that 002_part's script calls. Texture2D keeps each mip level's pixels in memory.
+// only the members that Codec_DDSDLL's script calls. Texture2D keeps each mip level's pixels in memory.
 using System;
 
 namespace UnityEngine {
