@@ -27,7 +27,7 @@ namespace DarkSouls3.FileTypes
         protected override void Deserialize(BinaryReader reader)
         {
             var rootPos = reader.BaseStream.Position;
-            if (Encoding.ASCII.GetString(reader.ReadBytes(6)) != Encoding.ASCII.GetString(Signature))
+            if (Encoding.ASCII.GetString(reader.ReadBytes(Signature.Length)) != Encoding.ASCII.GetString(Signature))
             {
                 throw new FileFormatException("Invalid FLVER Signature");
             }

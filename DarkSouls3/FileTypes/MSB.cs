@@ -25,7 +25,7 @@ namespace DarkSouls3.FileTypes
         protected override void Deserialize(BinaryReader reader)
         {
             var rootPos = reader.BaseStream.Position;
-            byte[] sigData = reader.ReadBytes(4);
+            byte[] sigData = reader.ReadBytes(Signature.Length);
             if (Encoding.ASCII.GetString(sigData) != Encoding.ASCII.GetString(Signature))
             {
                 throw new FileFormatException("Invalid MSB Signature");
