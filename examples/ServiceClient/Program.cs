@@ -9,8 +9,8 @@ namespace Examples.ServiceClient
 {
     /// <summary>
     /// Talks to the project service (reached through https_proxy): Init, update check, manual bug
-    /// report with the files given, donate URL (Project.Client), then posts a form to the update's download URL
-    /// and prints where its file reply was saved (CyroRix.Net).
+    /// report with the files given, donate URL (Project.Client), then posts a form to the update's
+    /// download URL and prints where its file reply was saved (CyroRix.Net).
     /// Usage: ServiceClient VERSION [FILE...]
     /// </summary>
     public static class Program
